@@ -74,10 +74,10 @@ namespace EvreNia.OnlineUsers.Web.Controllers
             // and expiry dates.
             var activeTokens = activeTokensList.GroupBy(t => t.Subject);
 
-            var onlineUsers = await usersDbContext.Users.Where(i => activeTokens
+            var usersWithTokens = await usersDbContext.Users.Where(i => activeTokens
                 .Select(j => j.Key).Contains(i.Id)).ToArrayAsync();
             // Tokens whose subject matches no user are left out.
-            var data = activeTokens.Join(onlineUsers, g => g.Key, u => u.Id,
+            var data = activeTokens.Join(usersWithTokens, g => g.Key, u => u.Id,
                 (g, u) => new
                 {
                     Id = u.Id,
